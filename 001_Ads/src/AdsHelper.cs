@@ -161,7 +161,7 @@ namespace Ads
                             foreach (XElement e4 in p)
                             {
                                 ad2.isnextpage = e4.Attribute("isnextpage").Value;
-                                ad2.p = Convert.ToInt32(e4.Attribute("isnextpage").Value);
+                                ad2.p = Convert.ToInt32(e4.Attribute("p").Value);
                             }
 
                             if (OnGetAdsRequest != null)

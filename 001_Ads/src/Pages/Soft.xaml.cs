@@ -58,7 +58,7 @@ namespace Ads.Pages
                 var li = list2.SelectedItem as AdsModel;
                 // Stores the item's isad value in the static AdsHelper.isad before leaving the
                 // page.
-                AdsHelper.isad = (bool)li.isad;
+                AdsHelper.isad = li.isad;
                 NavigationService.Navigate(new Uri("/Ads;component/Pages/SoftDetail.xaml?appid=" + li.appid, UriKind.Relative));
             }
         }
@@ -68,7 +68,7 @@ namespace Ads.Pages
             if (list.SelectedIndex >= 0)
             {
                 var li = list.SelectedItem as AdsModel;
-                AdsHelper.isad = (bool)li.isad;
+                AdsHelper.isad = li.isad;
                 NavigationService.Navigate(new Uri("/Ads;component/Pages/SoftDetail.xaml?appid=" + li.appid, UriKind.Relative));
             }
         }
