@@ -43,7 +43,7 @@ public class AdsHelperTests
 
     [Theory]
     [InlineData("109", "ae2eb154-7f15-4524-b4b9-b5df9e7769b1", 2)]
-    [InlineData("101", "http://www.appsite.example/app/1", 2)]
+    [InlineData("101", "http://app.example/1", 2)]
     [InlineData("102", "http://stats.adserver.example/cpic/downstat.aspx?appid=102", 1)]
     public void GetDetailFillsTheModelAndItsDownloadUrl(string appid, string url, int screenshots)
     {
@@ -54,7 +54,7 @@ public class AdsHelperTests
         phone.Idle(0);
         Assert.Equal(url, reply.url);
         Assert.Equal(screenshots, reply.screen.Count);
-        Assert.Equal("http://img.adserver.example/icon/" + (int.Parse(appid) - 100) + ".png", reply.imgUrl);
+        Assert.Equal("http://img.example/" + (int.Parse(appid) - 100) + ".png", reply.imgUrl);
     }
 
     [Fact]

@@ -42,7 +42,7 @@ public class AdsPagesTests
         phone.Do("select list " + IndexOf(phone.Get<ListBox>("list"), "109"));
         Assert.IsType<SoftDetail>(phone.Page);
         Assert.Equal("计算器", phone.Get<TextBlock>("s_title").Text);
-        Assert.Equal("计算器，好用的手机应用。 \n第9版更新了界面。", phone.Get<TextBlock>("s_desc").Text);
+        Assert.Equal("计算器 \n第9版", phone.Get<TextBlock>("s_desc").Text);
         Assert.Equal("16.5MB", phone.Get<TextBlock>("s_size").Text);
         Assert.Equal("3分", phone.Get<TextBlock>("s_sores").Text);
         Assert.Equal(new[] { "Star", "Star", "Star", "Star-g", "Star-g" },
@@ -55,13 +55,13 @@ public class AdsPagesTests
         var screen = (Pivot)phone.Page.FindName("piv");
         Assert.IsType<SoftDetail_Screen>(phone.Page);
         Assert.Equal(1, screen.SelectedIndex);
-        Assert.Equal("http://img.adserver.example/shot/9b.png", ((BitmapImage)screen.SelectedItem).UriSource.OriginalString);
+        Assert.Equal("http://img.example/9b.png", ((BitmapImage)screen.SelectedItem).UriSource.OriginalString);
 
         phone.Do("back");
         phone.Do("back");
         phone.Do("select list " + IndexOf(phone.Get<ListBox>("list"), "104"));
         Assert.Equal("暂无截图", phone.Get<TextBlock>("s_loading2").Text);
         phone.Do("bar 0");
-        Assert.True(phone.Said("WebBrowserTask: http://www.appsite.example/app/4"));
+        Assert.True(phone.Said("WebBrowserTask: http://app.example/4"));
     }
 }

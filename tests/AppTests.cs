@@ -32,9 +32,9 @@ public class AppTests
         var canAds = phone.Get<Grid>("canAds");
         var button = phone.Get<Button>("BtnAds");
         Assert.Equal(Visibility.Visible, canAds.Visibility);
-        Assert.Equal("http://img.adserver.example/icon/2.png", button.Tag);
+        Assert.Equal("http://img.example/2.png", button.Tag);
         phone.Do("wait " + banner.changeTime / 1000);
-        Assert.Equal("http://img.adserver.example/icon/5.png", button.Tag);
+        Assert.Equal("http://img.example/5.png", button.Tag);
         phone.Do("tap BtnAds");
         Assert.True(phone.Said("WebBrowserTask: http://stats.adserver.example/cpic/downstat.aspx?flatid=2&appid=105"));
 

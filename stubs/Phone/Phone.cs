@@ -143,7 +143,7 @@ namespace StandIn
         public string Screen()
         {
             var s = new StringBuilder();
-            s.AppendLine("== " + App.RootFrame.history.Last().Key.OriginalString);
+            s.AppendLine("== " + App.RootFrame.history.Last().Uri.OriginalString);
             ProgressIndicator tray = SystemTray.ProgressIndicator;
             if (tray != null && tray.IsVisible) s.AppendLine(tray.Text ?? "loading");
             Show(s, Page.Content as FrameworkElement, "");

@@ -17,10 +17,7 @@ namespace System.Windows.Controls
     {
         public ControlTemplate Template { get; set; }
 
-        public bool Focus()
-        {
-            return true;
-        }
+        public bool Focus() => true;
     }
 
     public class ContentControl : Control
@@ -29,18 +26,15 @@ namespace System.Windows.Controls
 
         public object Content
         {
-            get { return content; }
+            get => content;
             set
             {
                 content = value;
-                if (value is FrameworkElement) ((FrameworkElement)value).Parent = this;
+                if (value is FrameworkElement child) child.Parent = this;
             }
         }
 
-        internal override IEnumerable<FrameworkElement> Kids()
-        {
-            if (content is FrameworkElement) yield return (FrameworkElement)content;
-        }
+        internal override IEnumerable<FrameworkElement> Kids() => new[] { content }.OfType<FrameworkElement>();
     }
 
     public class UserControl : ContentControl { }
@@ -51,10 +45,7 @@ namespace System.Windows.Controls
     {
         public event RoutedEventHandler Click;
 
-        internal void RaiseClick()
-        {
-            if (Click != null) Click(this, new RoutedEventArgs());
-        }
+        internal void RaiseClick() => Click?.Invoke(this, new RoutedEventArgs());
     }
 
     public class TextBlock : FrameworkElement
@@ -74,30 +65,11 @@ namespace System.Windows.Controls
 
     public class Panel : FrameworkElement
     {
-        internal readonly List<FrameworkElement> children = new List<FrameworkElement>();
+        readonly ObservableCollection<FrameworkElement> children = new ObservableCollection<FrameworkElement>();
 
-        public IList Children { get { return new ChildList(this); } }
-
-        internal override IEnumerable<FrameworkElement> Kids()
-        {
-            return children;
-        }
-
-        class ChildList : Collection<FrameworkElement>
-        {
-            readonly Panel owner;
-
-            public ChildList(Panel owner) : base(owner.children)
-            {
-                this.owner = owner;
-            }
-
-            protected override void InsertItem(int index, FrameworkElement item)
-            {
-                item.Parent = owner;
-                base.InsertItem(index, item);
-            }
-        }
+        public Panel() => children.CollectionChanged += (s, e) => e.NewItems?.OfType<FrameworkElement>().ToList().ForEach(c => c.Parent = this);
+        public IList Children => children;
+        internal override IEnumerable<FrameworkElement> Kids() => children;
     }
 
     public class Grid : Panel { }
@@ -109,17 +81,10 @@ namespace System.Windows.Controls
         internal readonly List<FrameworkElement> items = new List<FrameworkElement>();
 
         public double VerticalOffset { get; private set; }
-        public double ScrollableHeight { get { return Math.Max(0, 100 * items.Count - 800); } }
+        public double ScrollableHeight => Math.Max(0, 100 * items.Count - 800);
 
-        public void ScrollToVerticalOffset(double offset)
-        {
-            VerticalOffset = offset;
-        }
-
-        internal override IEnumerable<FrameworkElement> Kids()
-        {
-            return items;
-        }
+        public void ScrollToVerticalOffset(double offset) => VerticalOffset = offset;
+        internal override IEnumerable<FrameworkElement> Kids() => items;
     }
 
     public class ItemsControl : Control
@@ -127,7 +92,6 @@ namespace System.Windows.Controls
         internal readonly ScrollViewer viewer = new ScrollViewer();
         IEnumerable source;
         DataTemplate template;
-        bool syncing;
 
         public ItemsControl()
         {
@@ -137,11 +101,11 @@ namespace System.Windows.Controls
         }
 
         public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
-        public ItemContainerGenerator ItemContainerGenerator { get; private set; }
+        public ItemContainerGenerator ItemContainerGenerator { get; }
 
         public DataTemplate ItemTemplate
         {
-            get { return template; }
+            get => template;
             set { template = value; Generate(); }
         }
 
@@ -150,35 +114,31 @@ namespace System.Windows.Controls
         /// </summary>
         public IEnumerable ItemsSource
         {
-            get { return source; }
+            get => source;
             set
             {
-                if (source is INotifyCollectionChanged) ((INotifyCollectionChanged)source).CollectionChanged -= Sync;
+                if (source is INotifyCollectionChanged old) old.CollectionChanged -= Sync;
                 source = value;
-                if (source is INotifyCollectionChanged) ((INotifyCollectionChanged)source).CollectionChanged += Sync;
+                if (source is INotifyCollectionChanged followed) followed.CollectionChanged += Sync;
                 Sync(null, null);
             }
         }
 
         void Sync(object sender, NotifyCollectionChangedEventArgs e)
         {
-            syncing = true;
             Items.Clear();
             foreach (object item in source ?? new object[0]) Items.Add(item);
-            syncing = false;
-            Generate();
         }
 
         void Generate()
         {
-            if (syncing) return;
             viewer.items.Clear();
             foreach (object item in Items)
             {
                 FrameworkElement container = item as FrameworkElement;
                 if (container == null)
                 {
-                    container = new ListBoxItem { Content = template != null ? template.LoadContent() : new TextBlock { Text = item.ToString() } };
+                    container = new ListBoxItem { Content = template?.LoadContent() ?? new TextBlock { Text = item.ToString() } };
                     container.DataContext = item;
                 }
                 container.Parent = viewer;
@@ -186,26 +146,15 @@ namespace System.Windows.Controls
             }
         }
 
-        internal override IEnumerable<FrameworkElement> Kids()
-        {
-            yield return viewer;
-        }
+        internal override IEnumerable<FrameworkElement> Kids() => new[] { viewer };
     }
 
     public class ItemContainerGenerator
     {
         readonly ItemsControl owner;
 
-        internal ItemContainerGenerator(ItemsControl owner)
-        {
-            this.owner = owner;
-        }
-
-        public DependencyObject ContainerFromItem(object item)
-        {
-            int i = owner.Items.IndexOf(item);
-            return i < 0 ? null : owner.viewer.items[i];
-        }
+        internal ItemContainerGenerator(ItemsControl owner) => this.owner = owner;
+        public DependencyObject ContainerFromItem(object item) => owner.viewer.items.ElementAtOrDefault(owner.Items.IndexOf(item));
     }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -220,22 +169,23 @@ namespace System.Windows.Controls
 
         public int SelectedIndex
         {
-            get { return selected; }
+            get => selected;
             set
             {
                 if (selected == value) return;
                 selected = value;
-                if (SelectionChanged != null) SelectionChanged(this, new SelectionChangedEventArgs());
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             }
         }
 
-        public object SelectedItem { get { return selected >= 0 && selected < Items.Count ? Items[selected] : null; } }
+        public object SelectedItem => Items.ElementAtOrDefault(selected);
     }
 
     public class ListBox : Selector { }
 
     /// <summary>
     /// A template's XAML, with the loader of the view it came from, so that events reach that view.
+    /// A ControlTemplate is kept and never applied, since nothing is drawn.
     /// </summary>
     public class FrameworkTemplate
     {
@@ -245,15 +195,9 @@ namespace System.Windows.Controls
 
     public class DataTemplate : FrameworkTemplate
     {
-        public DependencyObject LoadContent()
-        {
-            return (DependencyObject)loader.Copy(xaml);
-        }
+        public DependencyObject LoadContent() => (DependencyObject)loader.Copy(xaml);
     }
 
-    /// <summary>
-    /// Kept and never applied, since nothing is drawn.
-    /// </summary>
     public class ControlTemplate : FrameworkTemplate
     {
         public Type TargetType { get; set; }
@@ -266,15 +210,12 @@ namespace System.Windows.Media
     {
         public byte A, R, G, B;
 
-        public static Color FromArgb(byte a, byte r, byte g, byte b)
-        {
-            return new Color { A = a, R = r, G = g, B = b };
-        }
+        public static Color FromArgb(byte a, byte r, byte g, byte b) => new Color { A = a, R = r, G = g, B = b };
     }
 
     public static class Colors
     {
-        public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
+        public static Color Black => Color.FromArgb(255, 0, 0, 0);
     }
 
     public class ImageSource : DependencyObject { }
@@ -296,15 +237,8 @@ namespace System.Windows.Media
 
     public static class VisualTreeHelper
     {
-        public static int GetChildrenCount(DependencyObject reference)
-        {
-            return reference is FrameworkElement ? ((FrameworkElement)reference).Kids().Count() : 0;
-        }
-
-        public static DependencyObject GetChild(DependencyObject reference, int childIndex)
-        {
-            return ((FrameworkElement)reference).Kids().ElementAt(childIndex);
-        }
+        public static int GetChildrenCount(DependencyObject reference) => (reference as FrameworkElement)?.Kids().Count() ?? 0;
+        public static DependencyObject GetChild(DependencyObject reference, int childIndex) => ((FrameworkElement)reference).Kids().ElementAt(childIndex);
     }
 }
 
@@ -312,11 +246,7 @@ namespace System.Windows.Media.Imaging
 {
     public class BitmapImage : ImageSource
     {
-        public BitmapImage(Uri uriSource)
-        {
-            UriSource = uriSource;
-        }
-
+        public BitmapImage(Uri uriSource) => UriSource = uriSource;
         public Uri UriSource { get; set; }
     }
 }

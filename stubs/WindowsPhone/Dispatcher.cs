@@ -14,51 +14,24 @@ namespace System.Windows.Threading
     {
         internal static Dispatcher UI = new Dispatcher();
 
-        class Scheduled
-        {
-            public TimeSpan Due;
-            public long Seq;
-            public Action Act;
-            public bool Settles;
-        }
-
         class Context : SynchronizationContext
         {
             readonly Dispatcher owner;
 
-            public Context(Dispatcher owner)
-            {
-                this.owner = owner;
-            }
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                owner.BeginInvoke(() => d(state));
-            }
-
-            public override void OperationStarted()
-            {
-                Interlocked.Increment(ref owner.inFlight);
-            }
-
-            public override void OperationCompleted()
-            {
-                Interlocked.Decrement(ref owner.inFlight);
-            }
+            public Context(Dispatcher owner) => this.owner = owner;
+            public override void Post(SendOrPostCallback d, object state) => owner.BeginInvoke(() => d(state));
+            public override void OperationStarted() => Interlocked.Increment(ref owner.inFlight);
+            public override void OperationCompleted() => Interlocked.Decrement(ref owner.inFlight);
         }
 
         readonly Queue<Action> queue = new Queue<Action>();
-        readonly List<Scheduled> scheduled = new List<Scheduled>();
+        readonly List<(TimeSpan Due, long Seq, Action Act, bool Settles)> scheduled = new List<(TimeSpan, long, Action, bool)>();
         readonly Context context;
         long seq;
         int inFlight;
+        TimeSpan now;
 
-        internal TimeSpan Now { get; private set; }
-
-        internal Dispatcher()
-        {
-            context = new Context(this);
-        }
+        internal Dispatcher() => context = new Context(this);
 
         public void BeginInvoke(Action a)
         {
@@ -72,10 +45,7 @@ namespace System.Windows.Threading
         /// <summary>
         /// A storyboard settles: running until idle lets the clock move on to its end.
         /// </summary>
-        internal void Schedule(TimeSpan after, Action a, bool settles)
-        {
-            scheduled.Add(new Scheduled { Due = Now + after, Seq = seq++, Act = a, Settles = settles });
-        }
+        internal void Schedule(TimeSpan after, Action a, bool settles) => scheduled.Add((now + after, seq++, a, settles));
 
         /// <summary>
         /// Lets the clock move on by wait, then runs until nothing is queued, in flight or settling.
@@ -84,7 +54,7 @@ namespace System.Windows.Threading
         internal bool Run(TimeSpan wait, TimeSpan limit)
         {
             SynchronizationContext.SetSynchronizationContext(context);
-            TimeSpan target = Now + wait;
+            TimeSpan target = now + wait;
             DateTime end = DateTime.UtcNow + limit;
             while (true)
             {
@@ -104,25 +74,24 @@ namespace System.Windows.Threading
                 }
                 if (a == null)
                 {
-                    Scheduled next = scheduled.OrderBy(s => s.Due).ThenBy(s => s.Seq).FirstOrDefault();
-                    if (next == null || next.Due > target && !scheduled.Any(s => s.Settles))
+                    var next = scheduled.OrderBy(s => s.Due).ThenBy(s => s.Seq).FirstOrDefault();
+                    if (next.Act == null || next.Due > target && !scheduled.Any(s => s.Settles))
                     {
-                        if (Now < target) Now = target;
+                        if (now < target) now = target;
                         return true;
                     }
                     scheduled.Remove(next);
-                    if (next.Due > Now) Now = next.Due;
+                    if (next.Due > now) now = next.Due;
                     a = next.Act;
                 }
                 try
                 {
                     a();
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (Application.Handle(ex))
                 {
-                    if (!Application.Handle(ex)) throw;
                 }
-                FrameworkElement.LayoutPass(Application.Current == null ? null : Application.Current.RootVisual as FrameworkElement);
+                FrameworkElement.LayoutPass(Application.Current?.RootVisual as FrameworkElement);
             }
         }
     }
@@ -132,30 +101,17 @@ namespace System.Windows.Threading
         int generation;
 
         public TimeSpan Interval { get; set; }
-        public bool IsEnabled { get; private set; }
         public event EventHandler Tick;
 
-        public void Start()
-        {
-            IsEnabled = true;
-            Arm(++generation);
-        }
+        public void Start() => Arm(++generation);
+        public void Stop() => generation++;
 
-        public void Stop()
+        void Arm(int g) => Dispatcher.UI.Schedule(Interval, () =>
         {
-            IsEnabled = false;
-            generation++;
-        }
-
-        void Arm(int g)
-        {
-            Dispatcher.UI.Schedule(Interval, () =>
-            {
-                if (g != generation) return;
-                Arm(g);
-                if (Tick != null) Tick(this, EventArgs.Empty);
-            }, false);
-        }
+            if (g != generation) return;
+            Arm(g);
+            Tick?.Invoke(this, EventArgs.Empty);
+        }, false);
     }
 }
 
@@ -165,21 +121,13 @@ namespace System.Windows.Media.Animation
 
     public struct Duration
     {
-        public Duration(TimeSpan timeSpan)
-        {
-            TimeSpan = timeSpan;
-        }
-
+        public Duration(TimeSpan timeSpan) => TimeSpan = timeSpan;
         public TimeSpan TimeSpan { get; }
     }
 
     public class PropertyPath
     {
-        public PropertyPath(string path)
-        {
-            Path = path;
-        }
-
+        public PropertyPath(string path) => Path = path;
         public string Path { get; }
     }
 
@@ -191,10 +139,7 @@ namespace System.Windows.Media.Animation
         public Duration Duration { get; set; }
         public event EventHandler Completed;
 
-        internal void End()
-        {
-            if (Completed != null) Completed(this, EventArgs.Empty);
-        }
+        internal void End() => Completed?.Invoke(this, EventArgs.Empty);
     }
 
     public class DoubleAnimation : Timeline
@@ -209,27 +154,16 @@ namespace System.Windows.Media.Animation
     {
         public List<Timeline> Children { get; } = new List<Timeline>();
 
-        public static void SetTarget(Timeline timeline, DependencyObject target)
-        {
-            timeline.target = target;
-        }
+        public static void SetTarget(Timeline timeline, DependencyObject target) => timeline.target = target;
+        public static void SetTargetProperty(Timeline timeline, PropertyPath path) => timeline.property = path;
 
-        public static void SetTargetProperty(Timeline timeline, PropertyPath path)
+        public void Begin() => Dispatcher.UI.Schedule(Children.Max(c => c.Duration.TimeSpan), () =>
         {
-            timeline.property = path;
-        }
-
-        public void Begin()
-        {
-            TimeSpan longest = Children.Select(c => c.Duration.TimeSpan).DefaultIfEmpty().Max();
-            Dispatcher.UI.Schedule(longest, () =>
+            foreach (DoubleAnimation a in Children.OfType<DoubleAnimation>().Where(a => a.To != null))
             {
-                foreach (DoubleAnimation a in Children.OfType<DoubleAnimation>())
-                {
-                    if (a.To != null) a.target.GetType().GetProperty(a.property.Path).SetValue(a.target, a.To.Value);
-                }
-                End();
-            }, true);
-        }
+                a.target.GetType().GetProperty(a.property.Path).SetValue(a.target, a.To.Value);
+            }
+            End();
+        }, true);
     }
 }

@@ -23,18 +23,9 @@ namespace Microsoft.Phone.Controls
         public ApplicationBar ApplicationBar { get; set; }
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
-
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
-
-        internal void NavigatedTo(NavigationEventArgs e)
-        {
-            OnNavigatedTo(e);
-        }
-
-        internal void NavigatedFrom(NavigationEventArgs e)
-        {
-            OnNavigatedFrom(e);
-        }
+        internal void NavigatedTo(NavigationEventArgs e) => OnNavigatedTo(e);
+        internal void NavigatedFrom(NavigationEventArgs e) => OnNavigatedFrom(e);
     }
 
     /// <summary>
@@ -43,18 +34,15 @@ namespace Microsoft.Phone.Controls
     /// </summary>
     public class PhoneApplicationFrame : ContentControl
     {
-        internal readonly List<KeyValuePair<Uri, PhoneApplicationPage>> history = new List<KeyValuePair<Uri, PhoneApplicationPage>>();
+        internal readonly List<(Uri Uri, PhoneApplicationPage Page)> history = new List<(Uri, PhoneApplicationPage)>();
         readonly NavigationService service;
 
-        public PhoneApplicationFrame()
-        {
-            service = new NavigationService(this);
-        }
+        public PhoneApplicationFrame() => service = new NavigationService(this);
 
         public event EventHandler<NavigationEventArgs> Navigated;
         public event EventHandler<NavigationFailedEventArgs> NavigationFailed;
 
-        public bool CanGoBack { get { return history.Count > 1; } }
+        public bool CanGoBack => history.Count > 1;
 
         public bool Navigate(Uri source)
         {
@@ -77,7 +65,7 @@ namespace Microsoft.Phone.Controls
             Type type = XamlLoader.ClassOf(new Uri(parts[0], UriKind.Relative));
             if (type == null)
             {
-                if (NavigationFailed != null) NavigationFailed(this, new NavigationFailedEventArgs(source));
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs { Uri = source });
                 return;
             }
             var page = (PhoneApplicationPage)Activator.CreateInstance(type);
@@ -87,18 +75,18 @@ namespace Microsoft.Phone.Controls
                 string[] kv = pair.Split(new[] { '=' }, 2);
                 page.NavigationContext.QueryString[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : "";
             }
-            history.Add(new KeyValuePair<Uri, PhoneApplicationPage>(source, page));
+            history.Add((source, page));
             Show(history.Last());
         }
 
-        void Show(KeyValuePair<Uri, PhoneApplicationPage> to)
+        void Show((Uri Uri, PhoneApplicationPage Page) to)
         {
-            var e = new NavigationEventArgs(to.Key, to.Value);
-            if (Content is PhoneApplicationPage) ((PhoneApplicationPage)Content).NavigatedFrom(e);
-            Content = to.Value;
-            to.Value.NavigatedTo(e);
-            if (Navigated != null) Navigated(this, e);
-            to.Value.RaiseLoaded();
+            var e = new NavigationEventArgs { Uri = to.Uri, Content = to.Page };
+            (Content as PhoneApplicationPage)?.NavigatedFrom(e);
+            Content = to.Page;
+            to.Page.NavigatedTo(e);
+            Navigated?.Invoke(this, e);
+            to.Page.RaiseLoaded();
         }
     }
 
@@ -111,10 +99,7 @@ namespace Microsoft.Phone.Controls
 
     public class Pivot : Selector
     {
-        public Pivot()
-        {
-            selected = 0;
-        }
+        public Pivot() => selected = 0;
     }
 
     public class PivotItem : ContentControl
@@ -132,10 +117,7 @@ namespace Microsoft.Phone.Controls
             value.Parent = element as FrameworkElement;
         }
 
-        public static ContextMenu GetContextMenu(DependencyObject element)
-        {
-            return (ContextMenu)element.GetValue(ContextMenuProperty);
-        }
+        public static ContextMenu GetContextMenu(DependencyObject element) => (ContextMenu)element.GetValue(ContextMenuProperty);
     }
 
     public class ContextMenu : ItemsControl { }
@@ -145,10 +127,7 @@ namespace Microsoft.Phone.Controls
         public object Header { get; set; }
         public event RoutedEventHandler Click;
 
-        internal void RaiseClick()
-        {
-            if (Click != null) Click(this, new RoutedEventArgs());
-        }
+        internal void RaiseClick() => Click?.Invoke(this, new RoutedEventArgs());
     }
 }
 
@@ -158,24 +137,13 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Uri uri, object content)
-        {
-            Uri = uri;
-            Content = content;
-        }
-
-        public Uri Uri { get; private set; }
-        public object Content { get; private set; }
+        public Uri Uri { get; internal set; }
+        public object Content { get; internal set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri)
-        {
-            Uri = uri;
-        }
-
-        public Uri Uri { get; private set; }
+        public Uri Uri { get; internal set; }
         public bool Handled { get; set; }
     }
 
@@ -188,20 +156,9 @@ namespace System.Windows.Navigation
     {
         readonly PhoneApplicationFrame frame;
 
-        internal NavigationService(PhoneApplicationFrame frame)
-        {
-            this.frame = frame;
-        }
-
-        public bool Navigate(Uri source)
-        {
-            return frame.Navigate(source);
-        }
-
-        public void GoBack()
-        {
-            frame.GoBack();
-        }
+        internal NavigationService(PhoneApplicationFrame frame) => this.frame = frame;
+        public bool Navigate(Uri source) => frame.Navigate(source);
+        public void GoBack() => frame.GoBack();
     }
 }
 
@@ -221,28 +178,19 @@ namespace Microsoft.Phone.Shell
 
         public static ProgressIndicator ProgressIndicator { get; set; }
 
-        public static void SetForegroundColor(DependencyObject element, Color color)
-        {
-            element.SetValue(ForegroundColorProperty, color);
-        }
+        public static void SetForegroundColor(DependencyObject element, Color color) => element.SetValue(ForegroundColorProperty, color);
     }
 
     public enum IdleDetectionMode { Enabled, Disabled }
 
     public class LaunchingEventArgs : EventArgs { }
-
     public class ActivatedEventArgs : EventArgs { }
-
     public class DeactivatedEventArgs : EventArgs { }
-
     public class ClosingEventArgs : EventArgs { }
 
     public class PhoneApplicationService
     {
-        public PhoneApplicationService()
-        {
-            Current = this;
-        }
+        public PhoneApplicationService() => Current = this;
 
         public static PhoneApplicationService Current { get; private set; }
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
@@ -251,15 +199,8 @@ namespace Microsoft.Phone.Shell
         public event EventHandler<DeactivatedEventArgs> Deactivated;
         public event EventHandler<ClosingEventArgs> Closing;
 
-        internal void Launch()
-        {
-            if (Launching != null) Launching(this, new LaunchingEventArgs());
-        }
-
-        internal void Close()
-        {
-            if (Closing != null) Closing(this, new ClosingEventArgs());
-        }
+        internal void Launch() => Launching?.Invoke(this, new LaunchingEventArgs());
+        internal void Close() => Closing?.Invoke(this, new ClosingEventArgs());
     }
 
     public class ApplicationBar
@@ -274,10 +215,7 @@ namespace Microsoft.Phone.Shell
         public bool IsEnabled { get; set; } = true;
         public event EventHandler Click;
 
-        internal void RaiseClick()
-        {
-            if (Click != null) Click(this, EventArgs.Empty);
-        }
+        internal void RaiseClick() => Click?.Invoke(this, EventArgs.Empty);
     }
 
     public class ApplicationBarIconButton : ApplicationBarMenuItem
@@ -290,20 +228,10 @@ namespace Microsoft.Phone.Info
 {
     public static class DeviceExtendedProperties
     {
-        static DeviceExtendedProperties()
-        {
-            Emulator.Proxy();
-        }
+        static DeviceExtendedProperties() => Emulator.Proxy();
 
-        public static object GetValue(string propertyName)
-        {
-            switch (propertyName)
-            {
-                case "DeviceName": return "StandInPhone";
-                case "DeviceUniqueId": return new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20 };
-                default: throw new ArgumentOutOfRangeException(propertyName);
-            }
-        }
+        public static object GetValue(string propertyName) => propertyName == "DeviceName" ? (object)"StandInPhone"
+            : propertyName == "DeviceUniqueId" ? new byte[] { 7, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19 } : null;
     }
 }
 
@@ -315,10 +243,7 @@ namespace Microsoft.Phone.Tasks
     {
         public Uri Uri { get; set; }
 
-        public void Show()
-        {
-            Emulator.Record("WebBrowserTask", Uri.OriginalString);
-        }
+        public void Show() => Emulator.Record("WebBrowserTask", Uri.OriginalString);
     }
 
     public class MarketplaceDetailTask
@@ -326,10 +251,7 @@ namespace Microsoft.Phone.Tasks
         public string ContentIdentifier { get; set; }
         public MarketplaceContentType ContentType { get; set; }
 
-        public void Show()
-        {
-            Emulator.Record("MarketplaceDetailTask", ContentIdentifier);
-        }
+        public void Show() => Emulator.Record("MarketplaceDetailTask", ContentIdentifier);
     }
 }
 

@@ -22,18 +22,12 @@ namespace System.Windows
     {
         public static readonly List<string> Records = new List<string>();
 
-        public static void Record(string what, string text)
-        {
-            Records.Add(what + ": " + text);
-        }
+        public static void Record(string what, string text) => Records.Add(what + ": " + text);
 
         /// <summary>
         /// The device's HTTP goes through the proxy that PHONE_SERVER names, never to the hosts in the code.
         /// </summary>
-        public static void Proxy()
-        {
-            WebRequest.DefaultWebProxy = new WebProxy(Environment.GetEnvironmentVariable("PHONE_SERVER") ?? "http://127.0.0.1:8087");
-        }
+        public static void Proxy() => WebRequest.DefaultWebProxy = new WebProxy(Environment.GetEnvironmentVariable("PHONE_SERVER") ?? "http://127.0.0.1:8087");
     }
 
     public class DependencyProperty
@@ -45,17 +39,8 @@ namespace System.Windows
     {
         internal readonly Dictionary<DependencyProperty, object> values = new Dictionary<DependencyProperty, object>();
 
-        public void SetValue(DependencyProperty dp, object value)
-        {
-            values[dp] = value;
-        }
-
-        public object GetValue(DependencyProperty dp)
-        {
-            object value;
-            values.TryGetValue(dp, out value);
-            return value;
-        }
+        public void SetValue(DependencyProperty dp, object value) => values[dp] = value;
+        public object GetValue(DependencyProperty dp) => values.TryGetValue(dp, out object value) ? value : null;
     }
 
     public enum Visibility { Visible, Collapsed }
@@ -73,24 +58,20 @@ namespace System.Windows
         public event EventHandler<GestureEventArgs> Tap;
 
         public void UpdateLayout() { }
-
-        internal void RaiseTap()
-        {
-            if (Tap != null) Tap(this, new GestureEventArgs());
-        }
+        internal void RaiseTap() => Tap?.Invoke(this, new GestureEventArgs());
     }
 
     public class FrameworkElement : UIElement
     {
         object dataContext;
-        readonly List<KeyValuePair<PropertyInfo, string>> bindings = new List<KeyValuePair<PropertyInfo, string>>();
+        readonly List<(PropertyInfo Property, string Path)> bindings = new List<(PropertyInfo, string)>();
         internal Dictionary<string, object> names;
 
         public string Name { get; set; }
         public object Tag { get; set; }
         public Style Style { get; set; }
         public double Height { get; set; } = double.NaN;
-        public double ActualHeight { get { return double.IsNaN(Height) ? 0 : Height; } }
+        public double ActualHeight => double.IsNaN(Height) ? 0 : Height;
         public FrameworkElement Parent { get; internal set; }
         public event RoutedEventHandler Loaded;
         public event EventHandler LayoutUpdated;
@@ -100,50 +81,32 @@ namespace System.Windows
         /// </summary>
         public object DataContext
         {
-            get { return dataContext ?? (Parent == null ? null : Parent.DataContext); }
+            get => dataContext ?? Parent?.DataContext;
             set { dataContext = value; Refresh(this); }
         }
 
-        public object FindName(string name)
-        {
-            object found = null;
-            if (names != null) names.TryGetValue(name, out found);
-            return found;
-        }
+        public object FindName(string name) => names != null && names.TryGetValue(name, out object found) ? found : null;
 
-        internal virtual IEnumerable<FrameworkElement> Kids()
-        {
-            return Enumerable.Empty<FrameworkElement>();
-        }
-
-        internal IEnumerable<FrameworkElement> KidsAndAttached()
-        {
-            return Kids().Concat(values.Values.OfType<FrameworkElement>());
-        }
+        internal virtual IEnumerable<FrameworkElement> Kids() => Enumerable.Empty<FrameworkElement>();
+        internal IEnumerable<FrameworkElement> KidsAndAttached() => Kids().Concat(values.Values.OfType<FrameworkElement>()).ToList();
+        internal void RaiseLoaded() => Loaded?.Invoke(this, new RoutedEventArgs());
 
         internal void Bind(PropertyInfo property, string path)
         {
-            bindings.Add(new KeyValuePair<PropertyInfo, string>(property, path));
+            bindings.Add((property, path));
             Apply(property, path);
         }
 
         void Apply(PropertyInfo property, string path)
         {
             object source = DataContext;
-            if (source == null) return;
-            object value = path == null ? source : source.GetType().GetProperty(path).GetValue(source);
-            property.SetValue(this, XamlLoader.Convert(value, property.PropertyType, null));
+            if (source != null) property.SetValue(this, XamlLoader.Convert(path == null ? source : source.GetType().GetProperty(path).GetValue(source), property.PropertyType, null));
         }
 
         static void Refresh(FrameworkElement element)
         {
-            foreach (var binding in element.bindings) element.Apply(binding.Key, binding.Value);
-            foreach (FrameworkElement kid in element.KidsAndAttached().ToList()) Refresh(kid);
-        }
-
-        internal void RaiseLoaded()
-        {
-            if (Loaded != null) Loaded(this, new RoutedEventArgs());
+            foreach (var b in element.bindings) element.Apply(b.Property, b.Path);
+            foreach (FrameworkElement kid in element.KidsAndAttached()) Refresh(kid);
         }
 
         /// <summary>
@@ -152,8 +115,8 @@ namespace System.Windows
         internal static void LayoutPass(FrameworkElement element)
         {
             if (element == null) return;
-            if (element.LayoutUpdated != null) element.LayoutUpdated(element, EventArgs.Empty);
-            foreach (FrameworkElement kid in element.KidsAndAttached().ToList()) LayoutPass(kid);
+            element.LayoutUpdated?.Invoke(element, EventArgs.Empty);
+            foreach (FrameworkElement kid in element.KidsAndAttached()) LayoutPass(kid);
         }
     }
 
@@ -184,15 +147,12 @@ namespace System.Windows
             Current = this;
         }
 
-        public static void LoadComponent(object component, Uri resourceLocator)
-        {
-            XamlLoader.Load(component, resourceLocator);
-        }
+        public static void LoadComponent(object component, Uri resourceLocator) => XamlLoader.Load(component, resourceLocator);
 
         internal static bool Handle(Exception error)
         {
-            var e = new ApplicationUnhandledExceptionEventArgs(error, false);
-            if (Current != null && Current.UnhandledException != null) Current.UnhandledException(Current, e);
+            var e = new ApplicationUnhandledExceptionEventArgs { ExceptionObject = error };
+            Current?.UnhandledException?.Invoke(Current, e);
             return e.Handled;
         }
     }
@@ -209,30 +169,18 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception ex, bool handled)
-        {
-            ExceptionObject = ex;
-            Handled = handled;
-        }
-
-        public Exception ExceptionObject { get; private set; }
+        public Exception ExceptionObject { get; internal set; }
         public bool Handled { get; set; }
     }
 
     public static class MessageBox
     {
-        public static void Show(string messageBoxText)
-        {
-            Emulator.Record("MessageBox", messageBoxText);
-        }
+        public static void Show(string messageBoxText) => Emulator.Record("MessageBox", messageBoxText);
     }
 
     public static class Clipboard
     {
-        public static void SetText(string text)
-        {
-            Emulator.Record("Clipboard", text);
-        }
+        public static void SetText(string text) => Emulator.Record("Clipboard", text);
     }
 }
 
@@ -241,28 +189,15 @@ namespace System.Windows.Input
     public class GestureEventArgs : RoutedEventArgs { }
 }
 
-namespace System.Windows.Documents
-{
-    public sealed class Run { }
-}
-
-namespace System.Windows.Ink
-{
-    public sealed class Stroke { }
-}
-
-namespace System.Windows.Resources
-{
-    public sealed class StreamResourceInfo { }
-}
+// Namespaces that the project's files name in a using and never use.
+namespace System.Windows.Documents { public sealed class Run { } }
+namespace System.Windows.Ink { public sealed class Stroke { } }
+namespace System.Windows.Resources { public sealed class StreamResourceInfo { } }
 
 namespace System.Net
 {
     public static class HttpUtility
     {
-        public static string UrlEncode(string str)
-        {
-            return System.Web.HttpUtility.UrlEncode(str);
-        }
+        public static string UrlEncode(string str) => System.Web.HttpUtility.UrlEncode(str);
     }
 }

@@ -36,10 +36,9 @@ namespace System.Windows
 
         public static void Load(object component, Uri uri)
         {
-            string file = uri.OriginalString;
-            var loader = new XamlLoader(component, file);
+            var loader = new XamlLoader(component, uri.OriginalString);
             loader.Fill(component, Read(uri));
-            if (component is FrameworkElement) ((FrameworkElement)component).names = loader.names;
+            if (component is FrameworkElement element) element.names = loader.names;
         }
 
         /// <summary>
@@ -65,23 +64,14 @@ namespace System.Windows
             return stream == null ? null : XElement.Load(stream, LoadOptions.SetLineInfo);
         }
 
-        static IEnumerable<Assembly> Assemblies()
-        {
-            return AppDomain.CurrentDomain.GetAssemblies();
-        }
+        static IEnumerable<Assembly> Assemblies() => AppDomain.CurrentDomain.GetAssemblies();
 
         /// <summary>
         /// A fresh copy of a template's XAML: its names are its own, its events reach the same view.
         /// </summary>
-        public object Copy(XElement xaml)
-        {
-            return new XamlLoader(root, file).Create(xaml);
-        }
+        public object Copy(XElement xaml) => new XamlLoader(root, file).Create(xaml);
 
-        Exception Error(XObject where, string what)
-        {
-            return new XmlException(string.Format("{0}({1}): {2}", file, ((IXmlLineInfo)where).LineNumber, what));
-        }
+        Exception Error(XObject where, string what) => new XmlException(file + "(" + ((IXmlLineInfo)where).LineNumber + "): " + what);
 
         Type TypeOf(XName name, XObject where)
         {
@@ -122,10 +112,10 @@ namespace System.Windows
                     Set(obj, attribute);
                 }
             }
-            if (obj is FrameworkTemplate)
+            if (obj is FrameworkTemplate template)
             {
-                ((FrameworkTemplate)obj).xaml = element.Elements().Single();
-                ((FrameworkTemplate)obj).loader = this;
+                template.xaml = element.Elements().Single();
+                template.loader = this;
                 return;
             }
             foreach (XElement child in element.Elements())
@@ -168,10 +158,10 @@ namespace System.Windows
             {
                 throw Error(attribute, "no property " + member[0] + " on " + obj.GetType().Name);
             }
-            else if (value.StartsWith("{Binding") && obj is FrameworkElement)
+            else if (value.StartsWith("{Binding") && obj is FrameworkElement element)
             {
                 string path = value.Substring(8).Trim(' ', '}').Replace("Path=", "");
-                ((FrameworkElement)obj).Bind(property, path.Length == 0 ? null : path);
+                element.Bind(property, path.Length == 0 ? null : path);
             }
             else
             {
@@ -200,13 +190,13 @@ namespace System.Windows
                 {
                     throw Error(child, obj.GetType().Name + " takes no content");
                 }
-                else if (current is ResourceDictionary)
+                else if (current is ResourceDictionary resources)
                 {
-                    ((ResourceDictionary)current)[(string)child.Attribute(X + "Key")] = value;
+                    resources[(string)child.Attribute(X + "Key")] = value;
                 }
-                else if (current is IList && property.PropertyType != typeof(object))
+                else if (current is IList list && property.PropertyType != typeof(object))
                 {
-                    ((IList)current).Add(value);
+                    list.Add(value);
                 }
                 else
                 {
