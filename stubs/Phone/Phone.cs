@@ -28,17 +28,14 @@ namespace StandIn
             App = new Doctor.App();
             PhoneApplicationService.Current.Launch();
             XElement manifest = XElement.Load(typeof(Doctor.App).Assembly.GetManifestResourceStream("Properties/WMAppManifest.xml"));
-            App.RootFrame.Navigate(new Uri("/" + manifest.Descendants("DefaultTask").First().Attribute("NavigationPage").Value, UriKind.Relative));
+            App.RootFrame.Navigate(new Uri("/" + (string)manifest.Descendants("DefaultTask").First().Attribute("NavigationPage"), UriKind.Relative));
             Idle(0);
         }
 
         public static void Main(string[] args)
         {
             Console.OutputEncoding = Encoding.UTF8;
-            if (!args.Contains("--no-server"))
-            {
-                new Server(new Uri(Environment.GetEnvironmentVariable("PHONE_SERVER") ?? "http://127.0.0.1:8087").Port);
-            }
+            if (!args.Contains("--no-server")) new Server(new Uri(Environment.GetEnvironmentVariable("PHONE_SERVER") ?? "http://127.0.0.1:8087").Port);
             var phone = new Phone();
             Console.Write(phone.Screen());
             string line;
@@ -57,74 +54,58 @@ namespace StandIn
         }
 
         public bool Closed { get; private set; }
-        public PhoneApplicationPage Page { get { return (PhoneApplicationPage)App.RootFrame.Content; } }
-        public List<string> Records { get { return Emulator.Records; } }
+        public PhoneApplicationPage Page => (PhoneApplicationPage)App.RootFrame.Content;
+        public List<string> Records => Emulator.Records;
 
         /// <summary>
         /// Lets seconds pass on the phone's clock, then runs until idle, 10 s at most.
         /// </summary>
-        public void Idle(double seconds)
-        {
-            Dispatcher.UI.Run(TimeSpan.FromSeconds(seconds), TimeSpan.FromSeconds(10));
-        }
+        public void Idle(double seconds) => Dispatcher.UI.Run(TimeSpan.FromSeconds(seconds), TimeSpan.FromSeconds(10));
 
-        public FrameworkElement Find(string name)
-        {
-            FrameworkElement found = All(Page).FirstOrDefault(e => e.Name == name);
-            if (found == null) throw new ArgumentException("no element " + name);
-            return found;
-        }
+        public FrameworkElement Find(string name) => All(Page).FirstOrDefault(e => e.Name == name) ?? throw new ArgumentException("no element " + name);
 
-        static IEnumerable<FrameworkElement> All(FrameworkElement e)
-        {
-            return new[] { e }.Concat(e.KidsAndAttached().SelectMany(All));
-        }
+        static IEnumerable<FrameworkElement> All(FrameworkElement e) => new[] { e }.Concat(e.KidsAndAttached().SelectMany(All));
+
+        static List<FrameworkElement> Items(FrameworkElement list) => ((ItemsControl)list).viewer.items;
 
         /// <summary>
         /// Runs one command of the user's on the UI thread, then runs until idle.
         /// </summary>
         public void Do(string line)
         {
-            string[] w = line.Trim().Split(new[] { ' ' }, 3);
+            string[] w = line.Trim().Split(' ', 3);
+            int N(int i) => int.Parse(w[i].Split(' ')[0]);
             Action act = null;
-            double wait = 0;
             switch (w[0])
             {
                 case "tap":
                     FrameworkElement e = Find(w[1]);
-                    act = e is Button ? ((Button)e).RaiseClick : (Action)e.RaiseTap;
+                    act = e is Button button ? button.RaiseClick : e.RaiseTap;
                     break;
                 case "select":
-                    act = () => ((Selector)Find(w[1])).SelectedIndex = int.Parse(w[2]);
+                    act = () => ((Selector)Find(w[1])).SelectedIndex = N(2);
                     break;
                 case "type":
-                    act = () => ((TextBox)Find(w[1])).Text = w.Length > 2 ? w[2] : "";
+                    act = () => ((TextBox)Find(w[1])).Text = w.ElementAtOrDefault(2) ?? "";
                     break;
                 case "bar":
                 case "menu":
-                    var item = (ApplicationBarMenuItem)(w[0] == "bar" ? Page.ApplicationBar.Buttons : Page.ApplicationBar.MenuItems)[int.Parse(w[1])];
+                    var item = (ApplicationBarMenuItem)(w[0] == "bar" ? Page.ApplicationBar.Buttons : Page.ApplicationBar.MenuItems)[N(1)];
                     if (item.IsEnabled) act = item.RaiseClick;
                     break;
                 case "hold":
-                    string[] n = w[2].Split(' ');
-                    FrameworkElement held = ((ItemsControl)Find(w[1])).viewer.items[int.Parse(n[0])];
-                    ContextMenu menu = All(held).Select(ContextMenuService.GetContextMenu).First(m => m != null);
-                    act = ((MenuItem)menu.Items[int.Parse(n[1])]).RaiseClick;
+                    ContextMenu menu = All(Items(Find(w[1]))[N(2)]).Select(ContextMenuService.GetContextMenu).First(m => m != null);
+                    act = ((MenuItem)menu.Items[int.Parse(w[2].Split(' ')[1])]).RaiseClick;
                     break;
                 case "scroll":
-                    ScrollViewer viewer = ((ItemsControl)Find(w[1])).viewer;
+                    var viewer = ((ItemsControl)Find(w[1])).viewer;
                     act = () => viewer.ScrollToVerticalOffset(viewer.ScrollableHeight);
                     break;
                 case "wait":
-                    wait = double.Parse(w[1]);
                     break;
                 case "back":
-                    act = () =>
-                    {
-                        if (App.RootFrame.CanGoBack) App.RootFrame.GoBack();
-                        else PhoneApplicationService.Current.Close();
-                    };
                     Closed = !App.RootFrame.CanGoBack;
+                    act = Closed ? PhoneApplicationService.Current.Close : App.RootFrame.GoBack;
                     break;
                 case "quit":
                     Closed = true;
@@ -133,7 +114,7 @@ namespace StandIn
                     throw new ArgumentException("unknown command " + w[0]);
             }
             if (act != null) Dispatcher.UI.BeginInvoke(act);
-            Idle(wait);
+            Idle(w[0] == "wait" ? double.Parse(w[1]) : 0);
         }
 
         /// <summary>
@@ -142,16 +123,12 @@ namespace StandIn
         /// </summary>
         public string Screen()
         {
-            var s = new StringBuilder();
-            s.AppendLine("== " + App.RootFrame.history.Last().Uri.OriginalString);
+            var s = new StringBuilder("== " + App.RootFrame.history.Last().Uri.OriginalString + "\n");
             ProgressIndicator tray = SystemTray.ProgressIndicator;
             if (tray != null && tray.IsVisible) s.AppendLine(tray.Text ?? "loading");
             Show(s, Page.Content as FrameworkElement, "");
-            if (Page.ApplicationBar != null)
-            {
-                s.AppendLine("appbar: " + string.Join("  ", Page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>().Concat(Page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>())
-                    .Select(b => "[" + b.Text + (b.IsEnabled ? "" : " disabled") + "]")));
-            }
+            var bar = Page.ApplicationBar;
+            if (bar != null) s.AppendLine("appbar: " + string.Join("  ", bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).Select(b => "[" + b.Text + (b.IsEnabled ? "]" : " disabled]"))));
             foreach (string r in Records.Skip(shown)) s.AppendLine(r);
             shown = Records.Count;
             return s.ToString();
@@ -163,19 +140,14 @@ namespace StandIn
             string text = Text(e);
             if (e.Name != null || text != null) s.AppendLine(indent + (e.Name != null ? e.Name + ": " : "") + text);
             if (e.Name != null) indent += "  ";
-            var items = e is ItemsControl ? ((ItemsControl)e).viewer.items : null;
-            if (e is Pivot)
+            if (e is Pivot pivot)
             {
-                var pivot = (Pivot)e;
-                s.AppendLine(indent + string.Join("  ", items.Select((c, i) => (i == pivot.SelectedIndex ? "*" : "") + ((c is PivotItem ? ((PivotItem)c).Header : null) ?? i))));
-                if (pivot.SelectedIndex < items.Count) Show(s, items[pivot.SelectedIndex], indent);
+                s.AppendLine(indent + string.Join("  ", Items(e).Select((c, i) => (i == pivot.SelectedIndex ? "*" : "") + ((c as PivotItem)?.Header ?? i))));
+                Show(s, Items(e).ElementAtOrDefault(pivot.SelectedIndex), indent);
             }
-            else if (items != null)
+            else if (e is ItemsControl)
             {
-                for (int i = 0; i < items.Count; i++)
-                {
-                    s.AppendLine(indent + "[" + i + "] " + string.Join(" | ", All(items[i]).Select(Text).Where(t => t != null)));
-                }
+                s.Append(string.Concat(Items(e).Select((c, i) => indent + "[" + i + "] " + string.Join(" | ", All(c).Select(Text).Where(t => t != null)) + "\n")));
             }
             else
             {
@@ -183,13 +155,13 @@ namespace StandIn
             }
         }
 
-        static string Text(FrameworkElement e)
+        static string Text(FrameworkElement e) => e switch
         {
-            if (e is TextBlock) return ((TextBlock)e).Text;
-            if (e is TextBox) return ((TextBox)e).Text;
-            if (e is Image) return ((Image)e).Source is BitmapImage ? ((BitmapImage)((Image)e).Source).UriSource.OriginalString : "";
-            if (e is Button) return (((Button)e).Content ?? ((Button)e).Tag ?? "").ToString();
-            return null;
-        }
+            TextBlock t => t.Text,
+            TextBox t => t.Text,
+            Image i => (i.Source as BitmapImage)?.UriSource.OriginalString ?? "",
+            Button b => (b.Content ?? b.Tag ?? "").ToString(),
+            _ => null
+        };
     }
 }
