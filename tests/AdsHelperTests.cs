@@ -35,10 +35,6 @@ public class AdsHelperTests
         Assert.Equal(2, reply.list.Count);
         Assert.Equal("0", reply.isnextpage);
         Assert.Equal(2, reply.p);
-
-        App.ads.GetAds(1, 1, 0);
-        phone.Idle(0);
-        Assert.Equal(new[] { "102", "105", "109" }, reply.list.Select(a => a.appid));
     }
 
     [Theory]

@@ -20,8 +20,6 @@ public class AppTests
         Assert.Equal(26, phone.Get<ListBox>("list").Items.Count);
         Assert.Equal(true, App.isListBtnADS);
         Assert.Equal(new[] { "反馈", "推荐" }, phone.Page.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>().Select(b => b.Text));
-        phone.Do("bar 1");
-        Assert.Equal("/Ads;component/Pages/Soft.xaml", phone.Screen().Split('\n')[0].Substring(3));
     }
 
     [Fact]

@@ -44,7 +44,7 @@ namespace StandIn
                 try
                 {
                     phone.Do(line);
-                    Console.Write(phone.Screen());
+                    Console.Write(phone.Closed ? "" : phone.Screen());
                 }
                 catch (Exception e)
                 {
