@@ -123,31 +123,23 @@ namespace System.Windows
                 string[] member = child.Name.LocalName.Split('.');
                 if (member.Length == 2)
                 {
-                    Place(obj, member[1], new XName[] { child.Name.Namespace + member[0] }, child.Elements(), child);
+                    Place(obj, member[1], child.Name.Namespace + member[0], child.Elements());
                 }
                 else
                 {
-                    Place(obj, ContentProperties.FirstOrDefault(p => obj.GetType().GetProperty(p) != null), new XName[0], new[] { child }, child);
+                    Place(obj, ContentProperties.FirstOrDefault(p => obj.GetType().GetProperty(p) != null), null, new[] { child });
                 }
             }
         }
 
         /// <summary>
-        /// An attribute sets a property, wires an event to the view's method, or calls Owner.SetProp.
+        /// An attribute sets a property, or wires an event to the view's method.
         /// </summary>
         void Set(object obj, XAttribute attribute)
         {
-            string[] member = attribute.Name.LocalName.Split('.');
-            string value = attribute.Value;
-            if (member.Length == 2)
-            {
-                MethodInfo setter = TypeOf(attribute.Parent.Name.Namespace + member[0], attribute).GetMethod("Set" + member[1]);
-                if (setter == null) throw Error(attribute, "no attached property " + attribute.Name.LocalName);
-                setter.Invoke(null, new[] { obj, Convert(value, setter.GetParameters()[1].ParameterType, attribute.Parent) });
-                return;
-            }
-            EventInfo ev = obj.GetType().GetEvent(member[0]);
-            PropertyInfo property = obj.GetType().GetProperty(member[0]);
+            string name = attribute.Name.LocalName, value = attribute.Value;
+            EventInfo ev = obj.GetType().GetEvent(name);
+            PropertyInfo property = obj.GetType().GetProperty(name);
             if (ev != null)
             {
                 MethodInfo handler = root.GetType().GetMethod(value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -156,7 +148,7 @@ namespace System.Windows
             }
             else if (property == null)
             {
-                throw Error(attribute, "no property " + member[0] + " on " + obj.GetType().Name);
+                throw Error(attribute, "no property " + name + " on " + obj.GetType().Name);
             }
             else if (value.StartsWith("{Binding") && obj is FrameworkElement element)
             {
@@ -173,17 +165,17 @@ namespace System.Windows
         /// Children of a property element or the content: added to a list or a resource dictionary,
         /// else set; a property that the object lacks is an attached one, set by Owner.SetProp.
         /// </summary>
-        void Place(object obj, string name, XName[] owner, IEnumerable<XElement> children, XElement where)
+        void Place(object obj, string name, XName owner, IEnumerable<XElement> children)
         {
             PropertyInfo property = name == null ? null : obj.GetType().GetProperty(name);
             foreach (XElement child in children)
             {
                 object value = Create(child);
                 object current = property == null ? null : property.GetValue(obj);
-                if (property == null && owner.Length == 1)
+                if (property == null && owner != null)
                 {
-                    MethodInfo setter = TypeOf(owner[0], where).GetMethod("Set" + name);
-                    if (setter == null) throw Error(where, "no property " + name + " on " + obj.GetType().Name);
+                    MethodInfo setter = TypeOf(owner, child).GetMethod("Set" + name);
+                    if (setter == null) throw Error(child, "no property " + name + " on " + obj.GetType().Name);
                     setter.Invoke(null, new[] { obj, value });
                 }
                 else if (property == null)
