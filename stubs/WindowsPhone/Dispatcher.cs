@@ -88,7 +88,7 @@ namespace System.Windows.Threading
                 {
                     a();
                 }
-                catch (Exception ex) when (Application.Handle(ex))
+                catch (Exception) when (Application.Handle())
                 {
                 }
                 FrameworkElement.LayoutPass(Application.Current?.RootVisual as FrameworkElement);

@@ -81,7 +81,7 @@ namespace Microsoft.Phone.Controls
 
         void Show((Uri Uri, PhoneApplicationPage Page) to)
         {
-            var e = new NavigationEventArgs { Uri = to.Uri, Content = to.Page };
+            var e = new NavigationEventArgs { Uri = to.Uri };
             (Content as PhoneApplicationPage)?.NavigatedFrom(e);
             Content = to.Page;
             to.Page.NavigatedTo(e);
@@ -138,13 +138,11 @@ namespace System.Windows.Navigation
     public class NavigationEventArgs : EventArgs
     {
         public Uri Uri { get; internal set; }
-        public object Content { get; internal set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
         public Uri Uri { get; internal set; }
-        public bool Handled { get; set; }
     }
 
     public class NavigationContext

@@ -149,9 +149,12 @@ namespace System.Windows
 
         public static void LoadComponent(object component, Uri resourceLocator) => XamlLoader.Load(component, resourceLocator);
 
-        internal static bool Handle(Exception error)
+        /// <summary>
+        /// What a UI callback throws goes to UnhandledException; true when a handler handled it.
+        /// </summary>
+        internal static bool Handle()
         {
-            var e = new ApplicationUnhandledExceptionEventArgs { ExceptionObject = error };
+            var e = new ApplicationUnhandledExceptionEventArgs();
             Current?.UnhandledException?.Invoke(Current, e);
             return e.Handled;
         }
@@ -169,7 +172,6 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public Exception ExceptionObject { get; internal set; }
         public bool Handled { get; set; }
     }
 
