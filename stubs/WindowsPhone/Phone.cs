@@ -65,7 +65,7 @@ namespace Microsoft.Phone.Controls
             Type type = XamlLoader.ClassOf(new Uri(parts[0], UriKind.Relative));
             if (type == null)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs { Uri = source });
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
                 return;
             }
             var page = (PhoneApplicationPage)Activator.CreateInstance(type);
@@ -81,7 +81,7 @@ namespace Microsoft.Phone.Controls
 
         void Show((Uri Uri, PhoneApplicationPage Page) to)
         {
-            var e = new NavigationEventArgs { Uri = to.Uri };
+            var e = new NavigationEventArgs();
             (Content as PhoneApplicationPage)?.NavigatedFrom(e);
             Content = to.Page;
             to.Page.NavigatedTo(e);
@@ -135,15 +135,9 @@ namespace System.Windows.Navigation
 {
     using Microsoft.Phone.Controls;
 
-    public class NavigationEventArgs : EventArgs
-    {
-        public Uri Uri { get; internal set; }
-    }
+    public class NavigationEventArgs : EventArgs { }
 
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public Uri Uri { get; internal set; }
-    }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public class NavigationContext
     {
@@ -179,7 +173,7 @@ namespace Microsoft.Phone.Shell
         public static void SetForegroundColor(DependencyObject element, Color color) => element.SetValue(ForegroundColorProperty, color);
     }
 
-    public enum IdleDetectionMode { Enabled, Disabled }
+    public enum IdleDetectionMode { Disabled }
 
     public class LaunchingEventArgs : EventArgs { }
     public class ActivatedEventArgs : EventArgs { }
