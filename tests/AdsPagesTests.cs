@@ -1,7 +1,10 @@
+using System;
 using System.Linq;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using Ads;
 using Ads.Pages;
 using Microsoft.Phone.Controls;
@@ -32,6 +35,46 @@ public class AdsPagesTests
         phone.Do("select piv 1");
         Assert.Equal(20, list2.Items.Count);
         Assert.Equal(Visibility.Collapsed, phone.Get<TextBlock>("s_loading2").Visibility);
+    }
+
+    [Fact]
+    public void SoftShownEarlyKeepsEachCategoryInItsList()
+    {
+        var phone = Phones.Start();
+        phone.App.RootFrame.Navigate(new Uri("/Ads;component/Pages/Soft.xaml", UriKind.Relative));
+        Dispatcher.UI.BeginInvoke(() => ((Pivot)phone.Page.FindName("piv")).SelectedIndex = 1);
+        phone.Idle(0);
+        var list = phone.Get<ListBox>("list").Items.Cast<AdsModel>().Select(a => a.appid);
+        var list2 = phone.Get<ListBox>("list2").Items.Cast<AdsModel>().Select(a => a.appid);
+        Assert.Equal(20, list.Count());
+        Assert.Equal(20, list2.Count());
+        Assert.NotEqual(list, list2);
+    }
+
+    [Fact]
+    public void SoftStopsAskingAfterAnEmptyReply()
+    {
+        var phone = Phones.Start();
+        string failed = "MessageBox: 网络无法连接，请重试！";
+        int before = phone.Records.Count(r => r == failed);
+        WebRequest.DefaultWebProxy = new WebProxy(Phones.Down);
+        phone.Do("bar 1");
+        WebRequest.DefaultWebProxy = new WebProxy(Phones.Up);
+        phone.Do("select piv 1");
+        Assert.Empty(phone.Get<ListBox>("list").Items);
+        Assert.Equal(20, phone.Get<ListBox>("list2").Items.Count);
+
+        WebRequest.DefaultWebProxy = new WebProxy(Phones.Down);
+        phone.Do("scroll list2");
+        Assert.Equal(before + 2, phone.Records.Count(r => r == failed));
+        WebRequest.DefaultWebProxy = new WebProxy(Phones.Up);
+        phone.Do("back");
+        phone.Do("bar 1");
+        WebRequest.DefaultWebProxy = new WebProxy(Phones.Down);
+        phone.Do("scroll list");
+        WebRequest.DefaultWebProxy = new WebProxy(Phones.Up);
+        Assert.Equal(before + 3, phone.Records.Count(r => r == failed));
+        Assert.Equal(20, phone.Get<ListBox>("list").Items.Count);
     }
 
     [Fact]

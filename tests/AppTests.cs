@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 using Ads;
 using Doctor;
 using Microsoft.Phone.Shell;
@@ -12,6 +13,8 @@ using Xunit;
 
 public class AppTests
 {
+    const string Apology = "MessageBox: 万分抱歉，发生一些小问题。\n可能网络引起的，请稍后重试。";
+
     [Fact]
     public void StartsOnMainPageWithTheLettersAndRecommendsOnceAdsInitAllows()
     {
@@ -43,6 +46,14 @@ public class AppTests
         phone.Do("wait 1");
         Assert.Equal(Visibility.Visible, canAds.Visibility);
         Assert.Equal(1, canAds.Opacity);
+
+        var close = phone.Get<Grid>("GrdClose");
+        int apologies = phone.Records.Count(r => r == Apology);
+        Dispatcher.UI.BeginInvoke(close.RaiseTap);
+        Dispatcher.UI.BeginInvoke(close.RaiseTap);
+        phone.Do("wait " + banner.closerTime * 60 * 2);
+        Assert.Equal(apologies, phone.Records.Count(r => r == Apology));
+        Assert.Equal(Visibility.Visible, canAds.Visibility);
     }
 
     [Fact]
@@ -62,7 +73,7 @@ public class AppTests
         });
         var phone = Phones.Start("http://127.0.0.1:18085");
         listener.Stop();
-        Assert.True(phone.Said("MessageBox: 万分抱歉，发生一些小问题。\n可能网络引起的，请稍后重试。"));
+        Assert.True(phone.Said(Apology));
     }
 
     [Fact]

@@ -133,6 +133,11 @@ namespace Ads
             isClose = true;
             // After the pause, rotation restarts from the first ad's index.
             AdNo = 0;
+            // A second tap before the banner collapses replaces the pause, so only one timer ends it.
+            if (adTimerClose != null)
+            {
+                adTimerClose.Stop();
+            }
             adTimerClose = new DispatcherTimer();
             adTimerClose.Interval = TimeSpan.FromMinutes(closerTime);
             adTimerClose.Tick += delegate
@@ -141,6 +146,7 @@ namespace Ads
                 adTimerClose = null;
                 isClose = false;
                 canAds.Visibility = Visibility.Visible;
+                BtnAds.Tag = adss[AdNo].imgUrl;
                 Show();
                 adTimer.Start();
             };

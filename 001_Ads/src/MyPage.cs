@@ -45,8 +45,8 @@ namespace Ads
             if (SystemTrayForegroundColor != null)
                 SetValue(SystemTray.ForegroundColorProperty, SystemTrayForegroundColor);
             Style = app.Resources["TransitionPageStyle"] as Style;
-            /// 系统状态栏字体颜色设置成黑色
-            SystemTray.SetForegroundColor(this, System.Windows.Media.Colors.Black);
+            /// 系统状态栏字体颜色未设置时为黑色
+            SystemTray.SetForegroundColor(this, SystemTrayForegroundColor ?? System.Windows.Media.Colors.Black);
             ///点击动画效果开启
             SetValue(Microsoft.Phone.Controls.TiltEffect.IsTiltEnabledProperty, true);
             //加张进度条

@@ -1,8 +1,9 @@
 /*
  * Pivot page that lists promoted apps in two categories, each with its own collection, page number
  * and more-pages flag. The first list is requested when the page loads; the second is requested
- * only when its pivot item is first selected. Each request subscribes a handler to
- * MyPage.MyAds.OnGetAdsRequest, and the handler unsubscribes after a non-empty reply.
+ * only when its pivot item is first selected and no other request is pending. Each request
+ * subscribes a handler to MyPage.MyAds.OnGetAdsRequest, and the handler unsubscribes when its reply
+ * arrives; an empty next page ends the paging of its list.
  * LayoutUpdated checks whether a list is scrolled to the bottom, requests the next page and
  * appends the results. _progress.IsVisible also serves as the in-flight flag. Selecting an app
  * opens SoftDetail with its appid.
@@ -32,8 +33,8 @@ namespace Ads.Pages
         /// </summary>
         int p = 1;
         /// <summary>
-        /// True while the server reports more pages with "1". The scroll check stops requesting
-        /// pages once it is false.
+        /// True while the server reports more pages with "1" and no next page came back empty. The
+        /// scroll check stops requesting pages once it is false.
         /// </summary>
         bool isNextPage = true;
         ObservableCollection<AdsModel> lists2;
@@ -85,8 +86,9 @@ namespace Ads.Pages
         private void Pivot_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The second category loads lazily, only the first time its pivot item (index 1) is
-            // shown.
-            if (piv.SelectedIndex == 1 && lists2 == null)
+            // shown. A pending request of the first list is waited for; its handler calls this
+            // again, because the reply would reach both handlers.
+            if (piv.SelectedIndex == 1 && lists2 == null && !_progress.IsVisible)
             {
                 _progress.IsVisible = true;
                 MyPage.MyAds.OnGetAdsRequest += new AdsHelper.GetAdsRequest(ads_OnGetAdsRequest2);
@@ -109,6 +111,8 @@ namespace Ads.Pages
             if (ads == null || ads.list == null || ads.list.Count <= 0)
             {
                 _progress.IsVisible = false;
+                MyPage.MyAds.OnGetAdsRequest -= new AdsHelper.GetAdsRequest(ads_OnGetAdsRequest);
+                Pivot_SelectionChanged(null, null);
                 return;
             }
             // A new collection replaces any earlier one. Later pages are appended to it by
@@ -119,16 +123,18 @@ namespace Ads.Pages
             p = ads.p;
             _progress.IsVisible = false;
             MyPage.MyAds.OnGetAdsRequest -= new AdsHelper.GetAdsRequest(ads_OnGetAdsRequest);
+            Pivot_SelectionChanged(null, null);
         }
 
         void ads_OnGetAdsRequest2(AdsModels ads)
         {
             // When the second list comes back empty, the loading text stays visible and changes to
             // the no-data message.
-            if (ads.list.Count <= 0)
+            if (ads == null || ads.list == null || ads.list.Count <= 0)
             {
                 _progress.IsVisible = false;
                 s_loading2.Text = "暂无数据";
+                MyPage.MyAds.OnGetAdsRequest -= new AdsHelper.GetAdsRequest(ads_OnGetAdsRequest2);
                 return;
             }
             else if (s_loading2.Visibility == Visibility.Visible)
@@ -192,9 +198,12 @@ namespace Ads.Pages
         /// </summary>
         void ads_nextPage(AdsModels ads)
         {
-            if (ads.list.Count <= 0)
+            if (ads == null || ads.list.Count <= 0)
             {
+                isNextPage = false;
                 _progress.IsVisible = false;
+                MyPage.MyAds.OnGetAdsRequest -= new AdsHelper.GetAdsRequest(ads_nextPage);
+                Pivot_SelectionChanged(null, null);
                 return;
             }
             p = ads.p;
@@ -205,15 +214,18 @@ namespace Ads.Pages
             }
             _progress.IsVisible = false;
             MyPage.MyAds.OnGetAdsRequest -= new AdsHelper.GetAdsRequest(ads_nextPage);
+            Pivot_SelectionChanged(null, null);
         }
         /// <summary>
         /// Same as ads_nextPage, but for the second category's collection, page number and flag.
         /// </summary>
         void ads_nextPage2(AdsModels ads)
         {
-            if (ads.list.Count <= 0)
+            if (ads == null || ads.list.Count <= 0)
             {
+                isNextPage2 = false;
                 _progress.IsVisible = false;
+                MyPage.MyAds.OnGetAdsRequest -= new AdsHelper.GetAdsRequest(ads_nextPage2);
                 return;
             }
             p2 = ads.p;

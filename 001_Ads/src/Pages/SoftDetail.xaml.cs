@@ -57,6 +57,7 @@ namespace Ads.Pages
                  s5.Visibility = s_sores.Visibility = s_size.Visibility =
                  s_desc.Visibility = Visibility.Collapsed;
                 _progress.IsVisible = false;
+                MyPage.MyAds.OnGetAdDetailRequest -= new AdsHelper.GetAdsDetail(ads_OnGetAdDetailRequest);
                 return;
             }
             else
@@ -85,7 +86,8 @@ namespace Ads.Pages
                 }
             }
             _progress.IsVisible = false;
-            // Unsubscribes so that detail replies requested by other pages do not reach this page.
+            // Unsubscribes, as the null reply above does, so that detail replies requested by other
+            // pages do not reach this page.
             MyPage.MyAds.OnGetAdDetailRequest -= new AdsHelper.GetAdsDetail(ads_OnGetAdDetailRequest);
         }
         /// <summary>

@@ -46,7 +46,10 @@ namespace Doctor.Pages {
                         XElement xe = XElement.Load(st);
                         var result = from el in xe.Elements("resultinfo") select el;
                         foreach (XElement el in result) {
-                            if (el.Attribute("result").Value != "1") break;
+                            if (el.Attribute("result").Value != "1") {
+                                Com.msg("反馈失败,请稍后再试!");
+                                break;
+                            }
                             Com.msg("反馈成功!");
                             NavigationService.GoBack();
                             break;

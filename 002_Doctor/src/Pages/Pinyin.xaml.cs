@@ -26,7 +26,7 @@ namespace Doctor.Pages {
         void listbox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             IndexBtn btn = listbox.SelectedItem as IndexBtn;
             if (btn == null) return;
-            NavigationService.Navigate(new Uri("/Pages/Result.xaml?id=" + btn.Id + "&name=" + btn.Text , UriKind.Relative));
+            NavigationService.Navigate(new Uri("/Pages/Result.xaml?id=" + btn.Id + "&name=" + Uri.EscapeDataString(btn.Text) , UriKind.Relative));
         }
 
         protected override void OnNavigatedFrom(NavigationEventArgs e) {
