@@ -55,25 +55,25 @@ public class AdsPagesTests
     public void SoftStopsAskingAfterAnEmptyReply()
     {
         var phone = Phones.Start();
+        void Server(string server) => WebRequest.DefaultWebProxy = new WebProxy(server);
         string failed = "MessageBox: 网络无法连接，请重试！";
-        int before = phone.Records.Count(r => r == failed);
-        WebRequest.DefaultWebProxy = new WebProxy(Phones.Down);
+        Server(Phones.Down);
         phone.Do("bar 1");
-        WebRequest.DefaultWebProxy = new WebProxy(Phones.Up);
+        Server(Phones.Up);
         phone.Do("select piv 1");
         Assert.Empty(phone.Get<ListBox>("list").Items);
         Assert.Equal(20, phone.Get<ListBox>("list2").Items.Count);
 
-        WebRequest.DefaultWebProxy = new WebProxy(Phones.Down);
+        Server(Phones.Down);
         phone.Do("scroll list2");
-        Assert.Equal(before + 2, phone.Records.Count(r => r == failed));
-        WebRequest.DefaultWebProxy = new WebProxy(Phones.Up);
+        Assert.Equal(2, phone.Records.Count(r => r == failed));
+        Server(Phones.Up);
         phone.Do("back");
         phone.Do("bar 1");
-        WebRequest.DefaultWebProxy = new WebProxy(Phones.Down);
+        Server(Phones.Down);
         phone.Do("scroll list");
-        WebRequest.DefaultWebProxy = new WebProxy(Phones.Up);
-        Assert.Equal(before + 3, phone.Records.Count(r => r == failed));
+        Server(Phones.Up);
+        Assert.Equal(3, phone.Records.Count(r => r == failed));
         Assert.Equal(20, phone.Get<ListBox>("list").Items.Count);
     }
 

@@ -48,11 +48,10 @@ public class AppTests
         Assert.Equal(1, canAds.Opacity);
 
         var close = phone.Get<Grid>("GrdClose");
-        int apologies = phone.Records.Count(r => r == Apology);
         Dispatcher.UI.BeginInvoke(close.RaiseTap);
         Dispatcher.UI.BeginInvoke(close.RaiseTap);
         phone.Do("wait " + banner.closerTime * 60 * 2);
-        Assert.Equal(apologies, phone.Records.Count(r => r == Apology));
+        Assert.False(phone.Said(Apology));
         Assert.Equal(Visibility.Visible, canAds.Visibility);
     }
 
