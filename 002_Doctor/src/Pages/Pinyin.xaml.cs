@@ -48,20 +48,20 @@ namespace Doctor.Pages {
             _progress.IsVisible = true;
             var url = App.MarkUrl(MyCom.GetPyList) + "&ch=" + py;
             WebClient w = new WebClient();
-            w.OpenReadCompleted += (_, __) => {
-                if (__.Error != null) {
+            w.OpenReadCompleted += (s, e) => {
+                if (e.Error != null) {
                     Com.msg("网络错误，请检查网络是否连接好！");
                     _progress.IsVisible = false;
                     return;
                 }
-                using (var st = __.Result) {
+                using (var st = e.Result) {
                     XElement xe = XElement.Load(st);
                     var result = from el in xe.Elements("resultinfo") select el;
                     foreach (XElement el in result) {
                         if (el.Attribute("result").Value == "1") {
                             var type = from _el in xe.Elements("type") select _el;
                             foreach (XElement _el in type) {
-                                Items.Add(new IndexBtn() { Id = _el.Element("typeid").Value.ToString(), Text = _el.Element("typename").Value.ToString() });
+                                Items.Add(new IndexBtn() { Id = _el.Element("typeid").Value, Text = _el.Element("typename").Value });
                             }
                             listbox.DataContext = Items;
                         }

@@ -36,23 +36,23 @@ namespace Doctor.Pages {
             _progress.IsVisible = true;
             var url = App.MarkUrl(MyCom.GetDetailUrl) + "&type=" + _id;
             WebClient w = new WebClient();
-            w.OpenReadCompleted += (_, __) => {
-                if (__.Error != null) {
+            w.OpenReadCompleted += (s, e) => {
+                if (e.Error != null) {
                     Com.msg("网络错误，请检查网络是否连接好！");
                     _progress.IsVisible = false;
                     return;
                 }
-                using (var st = __.Result) {
+                using (var st = e.Result) {
                     XElement xe = XElement.Load(st);
                     var result = from el in xe.Elements("resultinfo") select el;
                     foreach (XElement el in result) {
                         if (el.Attribute("result").Value == "1") {
-                            detail.Text = xe.Element("detail").Value.ToString();
+                            detail.Text = xe.Element("detail").Value;
                             detail.UpdateLayout();
                             listbox.Height = pan.ActualHeight - info.ActualHeight - grd.ActualHeight;
                             var list = from _el in xe.Elements("checkresult") select _el;
                             foreach (XElement _el in list) {
-                                Items.Add(new Data() { Check = _el.Element("solution").Value.ToString(), Text = _el.Element("project").Value.ToString() });
+                                Items.Add(new Data() { Check = _el.Element("solution").Value, Text = _el.Element("project").Value });
                             }
                             listbox.DataContext = Items;
                         }
