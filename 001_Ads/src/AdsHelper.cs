@@ -136,37 +136,37 @@ namespace Ads
                                                         select e2;
 
                             List<AdsModel> ads = new List<AdsModel>();
-                            foreach (XElement e3 in info)
+                            foreach (XElement adinfo in info)
                             {
                                 ads.Add(new AdsModel()
                                 {
-                                    imgUrl = e3.Element("icon").Value,
-                                    url = "http://stats.adserver.example/cpic/downstat.aspx?flatid=2&appid=" + e3.Attribute("appid").Value,
-                                    title = e3.Element("title").Value.ToString(),
-                                    appid = e3.Attribute("appid").Value,
-                                    downcount = e3.Attribute("downcount").Value,
-                                    scores = Convert.ToInt32(e3.Attribute("score").Value),
-                                    isad = e3.Element("isad").Value
+                                    imgUrl = adinfo.Element("icon").Value,
+                                    url = "http://stats.adserver.example/cpic/downstat.aspx?flatid=2&appid=" + adinfo.Attribute("appid").Value,
+                                    title = adinfo.Element("title").Value,
+                                    appid = adinfo.Attribute("appid").Value,
+                                    downcount = adinfo.Attribute("downcount").Value,
+                                    scores = Convert.ToInt32(adinfo.Attribute("score").Value),
+                                    isad = adinfo.Element("isad").Value
                                 });
                             }
 
-                            AdsModels ad2 = new AdsModels();
-                            ad2.list = ads;
+                            AdsModels models = new AdsModels();
+                            models.list = ads;
 
 
 
-                            IEnumerable<XElement> p = from el2 in xdoc.Elements("page")
+                            IEnumerable<XElement> pages = from el2 in xdoc.Elements("page")
                                                      select el2;
                             
-                            foreach (XElement e4 in p)
+                            foreach (XElement page in pages)
                             {
-                                ad2.isnextpage = e4.Attribute("isnextpage").Value;
-                                ad2.p = Convert.ToInt32(e4.Attribute("p").Value);
+                                models.isnextpage = page.Attribute("isnextpage").Value;
+                                models.p = Convert.ToInt32(page.Attribute("p").Value);
                             }
 
                             if (OnGetAdsRequest != null)
                             {
-                                OnGetAdsRequest(ad2);
+                                OnGetAdsRequest(models);
                             }
 
 
@@ -217,15 +217,15 @@ namespace Ads
 
                             IEnumerable<XElement> content = from e3 in xdoc.Elements("content")
                                                          select e3;
-                            foreach (XElement e2 in content)
+                            foreach (XElement info in content)
                             {
-                                ad.imgUrl = e2.Element("icon").Value;
-                                ad.title = e2.Element("title").Value.ToString();
-                                ad.scores = Convert.ToInt32(e2.Element("score").Value);
-                                ad.text = e2.Element("remark").Value;
-                                ad.size = e2.Element("filesize").Value;
+                                ad.imgUrl = info.Element("icon").Value;
+                                ad.title = info.Element("title").Value;
+                                ad.scores = Convert.ToInt32(info.Element("score").Value);
+                                ad.text = info.Element("remark").Value;
+                                ad.size = info.Element("filesize").Value;
 
-                                string d_url = e2.Element("downurl").Value;
+                                string d_url = info.Element("downurl").Value;
                                 if ((d_url.Length == 36 && d_url.Substring(8, 1) == "-") || d_url.IndexOf(".xap") == -1)
                                 {
                                     ad.url = d_url;
@@ -241,9 +241,9 @@ namespace Ads
                                                          select el2;
 
                             List<String> imgs = new List<string>();
-                            foreach (XElement e3 in img)
+                            foreach (XElement imgfile in img)
                             {
-                                imgs.Add(e3.Element("imgurl").Value);
+                                imgs.Add(imgfile.Element("imgurl").Value);
                             }
 
                             ad.screen = imgs;
