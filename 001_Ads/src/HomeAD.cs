@@ -163,7 +163,7 @@ namespace Ads
                 _ads.OnGetAdsRequest -= new AdsHelper.GetAdsRequest(ads_OnGetIndexRequest);
                 return;
             }
-            adss = (List<AdsModel>)ads.list;
+            adss = ads.list;
             if (adss.Count > 0)
             {
                 isLoaded = true;

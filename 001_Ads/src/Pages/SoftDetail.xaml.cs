@@ -97,7 +97,7 @@ namespace Ads.Pages
         /// </summary>
         void SetStar()
         {
-            ImageSource yellow = new BitmapImage(new Uri("/Ads;component/Images/Star-g.png", UriKind.Relative)); ;
+            ImageSource yellow = new BitmapImage(new Uri("/Ads;component/Images/Star-g.png", UriKind.Relative));
             if (ad.scores <= 1 && ad.scores >= 0)
             {
                 s2.Source = yellow;

@@ -25,7 +25,7 @@ namespace Doctor.Pages {
 
         void Click_Send(object sender, EventArgs e) {
             if (_progress.IsVisible) return;
-            if (txt_content.Text.ToString().Length == 0) {
+            if (txt_content.Text.Length == 0) {
                 Com.msg("温馨提示:请填写反馈内容!");
                 return;
             }
@@ -33,7 +33,7 @@ namespace Doctor.Pages {
                 Com.msg("温馨提示:请简洁填写,100字以内");
                 return;
             }
-            string url = BackServerUrl + "&content=" + System.Net.HttpUtility.UrlEncode((txt_content.Text.ToString()));
+            string url = BackServerUrl + "&content=" + HttpUtility.UrlEncode(txt_content.Text);
             WebClient w = new WebClient();
             w.OpenReadCompleted += (s, ee) => {
                 if (ee.Error != null) {
