@@ -22,9 +22,7 @@ namespace Microsoft.Phone.Controls
         public NavigationContext NavigationContext { get; } = new NavigationContext();
         public ApplicationBar ApplicationBar { get; set; }
 
-        protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
-        internal void NavigatedTo(NavigationEventArgs e) => OnNavigatedTo(e);
         internal void NavigatedFrom(NavigationEventArgs e) => OnNavigatedFrom(e);
     }
 
@@ -84,7 +82,6 @@ namespace Microsoft.Phone.Controls
             var e = new NavigationEventArgs();
             (Content as PhoneApplicationPage)?.NavigatedFrom(e);
             Content = to.Page;
-            to.Page.NavigatedTo(e);
             Navigated?.Invoke(this, e);
             to.Page.RaiseLoaded();
         }
